@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
-using SocialMediaPhoneExtractor.GoogleApi;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

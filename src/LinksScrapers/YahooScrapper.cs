@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using SocialMediaPhoneExtractor;
 using OpenQA.Selenium.Interactions;
 using OpenQA.Selenium.Remote;
-using SocialMediaPhoneExtractor.MyClass;
 using OpenQA.Selenium.Chrome;
 using System.IO;
 
