@@ -23,12 +23,14 @@ namespace Tests
         readonly HashSet<Form> Seen = new HashSet<Form>();
         readonly List<string> texts = new List<string>();
         public readonly List<Form> Closed = new List<Form>();
+        readonly Thread Watcher;
         volatile bool Done;
 
         public Closer(Func<Form, bool> which = null)
         {
             Which = which ?? (f => false);
-            new Thread(Watch) { IsBackground = true }.Start();
+            Watcher = new Thread(Watch) { IsBackground = true };
+            Watcher.Start();
         }
 
         public string[] Texts { get { lock (texts) return texts.ToArray(); } }
@@ -55,7 +57,11 @@ namespace Tests
             }
         }
 
-        public void Dispose() { Done = true; }
+        public void Dispose()
+        {
+            Done = true;
+            Watcher.Join();
+        }
     }
 
     /// <summary>
