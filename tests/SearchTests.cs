@@ -119,7 +119,7 @@ namespace Tests
         public void StopEndsARunningSearch()
         {
             Fill("plumber", "facebook.com/", "United States (+1)", "Bing");
-            using (new Closer())
+            using (Closer closer = new Closer())
             {
                 Click(Form, "btnStart");
                 WaitFor(() => Form.dgvResults.Rows.Count > 0, 60);
@@ -130,6 +130,7 @@ namespace Tests
                 Assert.True(Program.IsStopped());
                 Assert.Equal(listed, Form.dgvResults.Rows.Count);
                 Assert.True(listed < 13);
+                Assert.Equal(new[] { Program.LanguagesManager.StoppedByUser }, closer.Texts);
                 Assert.DoesNotContain(Process.GetProcessesByName("chromium"), p => !File.ReadAllText($"/proc/{p.Id}/stat").Contains(") Z "));
             }
         }

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using SocialMediaPhoneExtractor;
 using Xunit;
 
@@ -11,9 +13,10 @@ namespace Tests
         {
             File.WriteAllText("settings.json", "{ \"CSVDelimiter\": 1, \"ProxyServer\": \"127.0.0.1\", \"BingSearchUrl\": \"http://127.0.0.1:1/bing/search?q={0}\" }");
 
-            MainForm form = RunMain();
+            string[] columns = null;
+            RunMain(form => columns = form.dgvResults.Columns.Cast<DataGridViewColumn>().Select(c => c.Name).ToArray());
 
-            Assert.Equal("MainForm", form.Name);
+            Assert.Equal(new[] { "phonenumber", "title", "desc", "source", "weburl", "phone" }, columns);
             Assert.Equal(1, Program.AppSettings.CSVDelimiter);
             Assert.Equal("127.0.0.1", Program.AppSettings.ProxyServer);
             Assert.Equal("http://127.0.0.1:1/bing/search?q={0}", Program.AppSettings.BingSearchUrl);

@@ -23,6 +23,10 @@ namespace Tests
         readonly HashSet<Form> Seen = new HashSet<Form>();
         readonly List<string> texts = new List<string>();
         public readonly List<Form> Closed = new List<Form>();
+        /// <summary>
+        /// Runs on the window's own thread just before it is closed.
+        /// </summary>
+        public Action<Form> BeforeClose = f => { };
         readonly Thread Watcher;
         volatile bool Done;
 
@@ -52,7 +56,7 @@ namespace Tests
                         if (isMessage) texts.Add((string)MessageText.GetValue(f));
                         Closed.Add(f);
                     }
-                    f.BeginInvoke(new Action(f.Close));
+                    f.BeginInvoke(new Action(() => { BeforeClose(f); f.Close(); }));
                 }
             }
         }
@@ -111,11 +115,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs Program.Main until its main window has opened, then closes it.
+        /// Runs Program.Main until its main window has opened, then looks at the window and closes it.
         /// </summary>
-        protected static MainForm RunMain()
+        protected static MainForm RunMain(Action<MainForm> look = null)
         {
-            using (Closer closer = new Closer(f => f is MainForm))
+            using (Closer closer = new Closer(f => f is MainForm) { BeforeClose = f => look?.Invoke((MainForm)f) })
             {
                 Program.Main();
                 return (MainForm)closer.Closed.Single();

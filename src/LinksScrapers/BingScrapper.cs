@@ -415,7 +415,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             try
             {
                 VerificationThread.Abort();
-                VerificationThread.Suspend();
+                VerificationThread.Join();
                 ChromeDrv.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
 

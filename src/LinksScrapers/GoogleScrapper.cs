@@ -629,7 +629,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                 {
                     VerificationThread.Abort();
 
-                    VerificationThread.Suspend();
+                    VerificationThread.Join();
 
 
                 }

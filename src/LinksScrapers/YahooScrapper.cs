@@ -360,7 +360,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             try
             {
                 VerificationThread.Abort();
-                VerificationThread.Suspend();
+                VerificationThread.Join();
                 this.ChromeDrv.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
             }
