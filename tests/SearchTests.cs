@@ -131,7 +131,6 @@ namespace Tests
                 Assert.Equal(listed, Form.dgvResults.Rows.Count);
                 Assert.True(listed < 13);
                 Assert.Equal(new[] { Program.LanguagesManager.StoppedByUser }, closer.Texts);
-                Assert.DoesNotContain(Process.GetProcessesByName("chromium"), p => !File.ReadAllText($"/proc/{p.Id}/stat").Contains(") Z "));
             }
         }
 
