@@ -161,9 +161,10 @@ namespace SocialMediaPhoneExtractor
 
             for (int i = 0; i <= dgv.Columns.Count - 1; i++)
             {
-                // CurRow counts columns here. Every header is written, including columns excluded
-                // by ColumnsToExport, while data rows below skip them. ColumnsToExport needs at
+                // CurRow counts columns here. Headers skip the columns excluded by
+                // ColumnsToExport, as the data rows below do. ColumnsToExport needs at
                 // least one entry per grid column.
+                if (!AppSettings.ColumnsToExport[i]) continue;
                 doc.SetCellValue(0, CurRow, dgv.Columns[i].HeaderText);
                 CurRow++;
             }
@@ -202,9 +203,6 @@ namespace SocialMediaPhoneExtractor
                         try
                         {
                             Value = dgv.Rows[dgv.SelectedRows[dgv.SelectedRows.Count - 1 - i].Index].Cells[j].Value.ToString();
-                            // Only in the selected-rows branch does the first column get a
-                            // trailing comma.
-                            if (j == 0 ) Value += ",";
                         }
                         catch
                         {

@@ -120,8 +120,9 @@ namespace SocialMediaPhoneExtractor
 
             // Each exported line ends with a star before the newline, so splitting gives an extra
             // empty field.
-            File.AppendAllText(ExportFileName, string.Format("Messages*{0}*{1}", WorkIsDone, Environment.NewLine));
-            File.AppendAllText(ExportFileName, string.Format("Messages*{0}*{1}", StoppedByUser, Environment.NewLine));
+            // One line per message, in the order InitFields reads them.
+            foreach (string Message in new[] { WorkIsDone, StoppedByUser, RestartApplication, WrongCodeMessage, DeleteSomeRows, DeleteAllRows, NoDataToExport, NoDataSelectedToExport, MakeSearchFirst, ExitMessage, csvformat, tabformat, Excelfileformat, commause, semicolumn, AllNumber, YesWhatsuponly, listed, exported, exportstart, exportingdata, exportsuccess, Expiredmsg, Progresstext, TelefoneText, TitleText, DescText, SourceText, WeburlText, progresstext, enterkeyword, selectsocial, selectcountry, GoogleMapFormName, exportError, Alert_1, Alert_2 })
+                File.AppendAllText(ExportFileName, string.Format("Messages*{0}*{1}", Message, Environment.NewLine));
 
             // Forms are built only to read their designer texts and are disposed straight after.
             MainForm form = new MainForm();

@@ -37,11 +37,9 @@ namespace SocialMediaPhoneExtractor
             lblDelimiter = new Label { Name = "lblDelimiter", Text = "CSV delimiter", Left = 10, Top = 15, AutoSize = true };
             cmbDelimiter = new ComboBox { Name = "cmbDelimiter", DropDownStyle = ComboBoxStyle.DropDownList, Left = 130, Top = 12, Width = 220 };
             cmbDelimiter.Items.AddRange(new object[] { L.commause, L.semicolumn });
-            cmbDelimiter.SelectedIndex = S.CSVDelimiter;
             lblEncoding = new Label { Name = "lblEncoding", Text = "Encoding", Left = 10, Top = 45, AutoSize = true };
             cmbEncoding = new ComboBox { Name = "cmbEncoding", DropDownStyle = ComboBoxStyle.DropDownList, Left = 130, Top = 42, Width = 220 };
             cmbEncoding.Items.AddRange(new object[] { "ASCII", "UTF-7", "UTF-8" });
-            cmbEncoding.SelectedIndex = S.CSVEncoding;
             lblColumns = new Label { Name = "lblColumns", Text = "Columns to export", Left = 10, Top = 75, AutoSize = true };
             clbColumns = new CheckedListBox { Name = "clbColumns", Left = 130, Top = 72, Width = 220, Height = 110, CheckOnClick = true };
             string[] Columns = { L.TelefoneText, L.TitleText, L.DescText, L.SourceText, L.WeburlText, "Phone" };
@@ -51,14 +49,14 @@ namespace SocialMediaPhoneExtractor
             tabExport.Controls.AddRange(new Control[] { lblDelimiter, cmbDelimiter, lblEncoding, cmbEncoding, lblColumns, clbColumns });
 
             lblProxyServer = new Label { Name = "lblProxyServer", Text = "Proxy server", Left = 10, Top = 15, AutoSize = true };
-            txtProxyServer = new TextBox { Name = "txtProxyServer", Left = 130, Top = 12, Width = 220, Text = S.ProxyServer };
+            txtProxyServer = new TextBox { Name = "txtProxyServer", Left = 130, Top = 12, Width = 220 };
             lblProxyPort = new Label { Name = "lblProxyPort", Text = "Port", Left = 10, Top = 45, AutoSize = true };
-            nudProxyPort = new NumericUpDown { Name = "nudProxyPort", Left = 130, Top = 42, Width = 100, Maximum = 65535, Value = S.ProxyPort };
-            chkProxyAuthentification = new CheckBox { Name = "chkProxyAuthentification", Text = "Authentication", Left = 10, Top = 72, AutoSize = true, Checked = S.ProxyAuthentification };
+            nudProxyPort = new NumericUpDown { Name = "nudProxyPort", Left = 130, Top = 42, Width = 100, Maximum = 65535 };
+            chkProxyAuthentification = new CheckBox { Name = "chkProxyAuthentification", Text = "Authentication", Left = 10, Top = 72, AutoSize = true };
             lblProxyLogin = new Label { Name = "lblProxyLogin", Text = "Login", Left = 10, Top = 105, AutoSize = true };
-            txtProxyLogin = new TextBox { Name = "txtProxyLogin", Left = 130, Top = 102, Width = 220, Text = S.ProxyAuthLogin };
+            txtProxyLogin = new TextBox { Name = "txtProxyLogin", Left = 130, Top = 102, Width = 220 };
             lblProxyPassword = new Label { Name = "lblProxyPassword", Text = "Password", Left = 10, Top = 135, AutoSize = true };
-            txtProxyPassword = new TextBox { Name = "txtProxyPassword", Left = 130, Top = 132, Width = 220, Text = S.ProxyAuthPassword, UseSystemPasswordChar = true };
+            txtProxyPassword = new TextBox { Name = "txtProxyPassword", Left = 130, Top = 132, Width = 220, UseSystemPasswordChar = true };
             tabProxy = new TabPage { Name = "tabProxy", Text = "Proxy" };
             tabProxy.Controls.AddRange(new Control[] { lblProxyServer, txtProxyServer, lblProxyPort, nudProxyPort, chkProxyAuthentification, lblProxyLogin, txtProxyLogin, lblProxyPassword, txtProxyPassword });
 
@@ -78,10 +76,22 @@ namespace SocialMediaPhoneExtractor
 
         private void SettingsForm_Load(object sender, EventArgs e)
         {
-            if (Program.LanguagesManager.FieldsData == null)
-                return;
-            Program.LanguagesManager.InitControl(this, Controls);
-            Program.LanguagesManager.InittabControl(tabControl1);
+            if (Program.LanguagesManager.FieldsData != null)
+            {
+                Program.LanguagesManager.InitControl(this, Controls);
+                Program.LanguagesManager.InittabControl(tabControl1);
+            }
+            // The settings are shown after the language file's texts, so those never overwrite them.
+            Settings S = Program.AppSettings;
+            cmbDelimiter.SelectedIndex = S.CSVDelimiter;
+            cmbEncoding.SelectedIndex = S.CSVEncoding;
+            txtProxyServer.Text = S.ProxyServer;
+            // The text goes first: a Value set while the language file's text is pending is parsed back from that text.
+            nudProxyPort.Text = S.ProxyPort.ToString();
+            nudProxyPort.Value = S.ProxyPort;
+            chkProxyAuthentification.Checked = S.ProxyAuthentification;
+            txtProxyLogin.Text = S.ProxyAuthLogin;
+            txtProxyPassword.Text = S.ProxyAuthPassword;
         }
 
         private void btnSave_Click(object sender, EventArgs e)

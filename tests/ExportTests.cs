@@ -82,7 +82,7 @@ namespace Tests
             using (FileStream stream = File.OpenRead("out.xls"))
             {
                 ISheet sheet = new HSSFWorkbook(stream).GetSheetAt(0);
-                Assert.Equal(Header.Split(','), Row(sheet, 0));
+                Assert.Equal(new[] { "PhoneNumber", "Title", "Source", "Website URL", "Phone" }, Row(sheet, 0));
                 Assert.Equal(new[] { "+33123456789", "Plombier", "https://www.facebook.com/plombier", "www.facebook.com", "" }, Row(sheet, 3));
                 Assert.Equal(3, sheet.LastRowNum);
             }
@@ -104,7 +104,7 @@ namespace Tests
             using (FileStream stream = File.OpenRead("out.xls"))
             {
                 ISheet sheet = new HSSFWorkbook(stream).GetSheetAt(0);
-                Assert.Equal(new[] { "+16175550001,", "+33123456789," }, new[] { Row(sheet, 1)[0], Row(sheet, 2)[0] }.OrderBy(n => n));
+                Assert.Equal(new[] { "+16175550001", "+33123456789" }, new[] { Row(sheet, 1)[0], Row(sheet, 2)[0] }.OrderBy(n => n));
                 Assert.Equal(2, sheet.LastRowNum);
             }
         }

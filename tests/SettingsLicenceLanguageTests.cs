@@ -92,12 +92,24 @@ namespace Tests
         {
             Program.LanguagesManager.ExportFields("Language.txt");
 
-            string[] lines = File.ReadAllLines("Language.txt");
-            Assert.Equal(new[] { "Messages*Processing is done!*", "Messages*Stopped by user!*" }, lines.Take(2));
-            Assert.Contains("MainForm*btnStart*Start", lines);
-            Assert.Contains("DataGridView*phonenumber*PhoneNumber", lines);
-            Assert.Contains("RegistrationForm*btnRegister*Register", lines);
-            Assert.Contains("SettingsForm*tabProxy*Proxy", lines);
+            Languages loaded = new Languages();
+            loaded.InitFields("Language.txt");
+            Assert.Equal(new[] { "No data to export.", "Error in Export", "Insert Location" }, new[] { loaded.NoDataToExport, loaded.exportError, loaded.Alert_2 });
+            string[] rows = loaded.FieldsData.Select(f => string.Join("*", f)).ToArray();
+            Assert.Contains("MainForm*btnStart*Start", rows);
+            Assert.Contains("DataGridView*phonenumber*PhoneNumber", rows);
+            Assert.Contains("RegistrationForm*btnRegister*Register", rows);
+            Assert.Contains("SettingsForm*tabProxy*Proxy", rows);
+
+            Program.LanguagesManager = loaded;
+            Program.AppSettings.CSVDelimiter = 1;
+            Program.AppSettings.ProxyPort = 3128;
+            using (SettingsForm settings = new SettingsForm())
+            {
+                settings.Show();
+                Assert.Equal(1, Find<ComboBox>(settings, "cmbDelimiter").SelectedIndex);
+                Assert.Equal(3128, Find<NumericUpDown>(settings, "nudProxyPort").Value);
+            }
         }
     }
 }
