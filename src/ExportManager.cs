@@ -60,13 +60,15 @@ namespace SocialMediaPhoneExtractor
                 string Value = "";
                 try
                 {
-                    // A null cell value throws here and is caught, leaving the field empty. Values
-                    // are written as they are, without quoting.
+                    // A null cell value throws here and is caught, leaving the field empty. A value
+                    // holding the delimiter or a quote is quoted, with its quotes doubled.
                     Value = dgv.Rows[RowIndex].Cells[i].Value.ToString();
                 }
                 catch
                 {
                 }
+                if (Value.Contains(CSVDelimiters[AppSettings.CSVDelimiter]) || Value.Contains("\""))
+                    Value = "\"" + Value.Replace("\"", "\"\"") + "\"";
                 Ret += String.Format("{0}{1}", Value, CSVDelimiters[AppSettings.CSVDelimiter]);
             }
             if (Ret.Length > 0)
@@ -112,9 +114,8 @@ namespace SocialMediaPhoneExtractor
                 headerRow += String.Format("{0}{1}", Columns[i], CSVDelimiters[AppSettings.CSVDelimiter]);
             if (headerRow.Length > 0)
                 headerRow = headerRow.Substring(0, headerRow.Length - 1) + Environment.NewLine;
-            // The header is appended without the chosen encoding, so it is written as UTF-8 even
-            // when rows use ASCII or UTF-7.
-            File.AppendAllText(FileName, headerRow);
+            // The header is appended in the chosen encoding, as the rows are.
+            File.AppendAllText(FileName, headerRow, enc);
             if (dgv.SelectedRows.Count <= 0)
             {
                 for (int i = 0; i <= dgv.Rows.Count - 1; i++)
@@ -140,7 +141,7 @@ namespace SocialMediaPhoneExtractor
                 headerRow += String.Format("{0}{1}", Columns[i], "\t");
             if (headerRow.Length > 0)
                 headerRow = headerRow.Substring(0, headerRow.Length - 1) + Environment.NewLine;
-            File.AppendAllText(FileName, headerRow);
+            File.AppendAllText(FileName, headerRow, enc);
             if (dgv.SelectedRows.Count <= 0)
             {
                 for (int i = 0; i <= dgv.Rows.Count - 1; i++)
@@ -224,6 +225,8 @@ namespace SocialMediaPhoneExtractor
 
             for (int i = 0; i <= dgv.Columns.Count - 1; i++)
             {
+                // Headers skip the columns excluded by ColumnsToExport, as the cells below do.
+                if (!AppSettings.ColumnsToExport[i]) continue;
                 doc.SetCellValue(0, CurRow, dgv.Columns[i].HeaderText);
                 CurRow++;
             }
@@ -256,7 +259,8 @@ namespace SocialMediaPhoneExtractor
                 {
                     string businessName = "";
                     int index = 0;
-                    // This branch does not consult ColumnsToExport, so every column is written.
+                    // Images are saved from every column, but only the columns in ColumnsToExport
+                    // are written.
                     for (int j = 0; j <= dgv.Columns.Count - 1; j++)
                     {
                         string Value = "";
@@ -289,6 +293,7 @@ namespace SocialMediaPhoneExtractor
                             // below is still written.
                             Log("SaveToXLS_GMAP" + ex.Message.ToString() + " Business Name "+ businessName);
                         }
+                        if (!AppSettings.ColumnsToExport[j]) continue;
                         doc.SetCellValue(i + 1, index, Value);
                         index++;
                     }
@@ -329,28 +334,30 @@ namespace SocialMediaPhoneExtractor
         {
             try
             {
-                WebClient client = new WebClient();
-                Stream stream;
-                if (Program.AppSettings.ProxyServer != null && Program.AppSettings.ProxyServer != "")
+                using (WebClient client = new WebClient())
                 {
-                    // The proxy address is built as "server:port". The false argument means local
-                    // addresses are also sent through the proxy.
-                    WebProxy wp = new WebProxy(string.Format("{0}:{1}", Program.AppSettings.ProxyServer, Program.AppSettings.ProxyPort), false);
-                    if (Program.AppSettings.ProxyAuthentification)
-                        wp.Credentials = new NetworkCredential(Program.AppSettings.ProxyAuthLogin, Program.AppSettings.ProxyAuthPassword);
-                    client.Proxy = wp;
+                    Stream stream;
+                    if (Program.AppSettings.ProxyServer != null && Program.AppSettings.ProxyServer != "")
+                    {
+                        // The proxy address is built as "server:port". The false argument means local
+                        // addresses are also sent through the proxy.
+                        WebProxy wp = new WebProxy(string.Format("{0}:{1}", Program.AppSettings.ProxyServer, Program.AppSettings.ProxyPort), false);
+                        if (Program.AppSettings.ProxyAuthentification)
+                            wp.Credentials = new NetworkCredential(Program.AppSettings.ProxyAuthLogin, Program.AppSettings.ProxyAuthPassword);
+                        client.Proxy = wp;
 
+                    }
+
+                    using (stream = client.OpenRead(imageUrl))
+                    using (Bitmap bitmap = new Bitmap(stream))
+                    {
+                        bitmap?.Save(filename, format);
+
+                        stream.Flush();
+                        stream.Close();
+                        client.Dispose();
+                    }
                 }
-
-                stream = client.OpenRead(imageUrl);
-                Bitmap bitmap;
-                bitmap = new Bitmap(stream);
-
-                bitmap?.Save(filename, format);
-
-                stream.Flush();
-                stream.Close();
-                client.Dispose();
             }
             catch (Exception ex)
             {
@@ -372,7 +379,7 @@ namespace SocialMediaPhoneExtractor
                 headerRow += String.Format("{0}{1}", dgv.Columns[i].HeaderText, "\t");
             if (headerRow.Length > 0)
                 headerRow = headerRow.Substring(0, headerRow.Length - 1) + Environment.NewLine;
-            File.AppendAllText(FileName, headerRow);
+            File.AppendAllText(FileName, headerRow, enc);
             if (dgv.SelectedRows.Count <= 0)
             {
                 for (int i = 0; i <= dgv.Rows.Count - 1; i++)
@@ -431,7 +438,7 @@ namespace SocialMediaPhoneExtractor
                 headerRow += String.Format("{0}{1}", dgv.Columns[i].HeaderText, CSVDelimiters[AppSettings.CSVDelimiter]);
             if (headerRow.Length > 0)
                 headerRow = headerRow.Substring(0, headerRow.Length - 1) + Environment.NewLine;
-            File.AppendAllText(FileName, headerRow);
+            File.AppendAllText(FileName, headerRow, enc);
             if (dgv.SelectedRows.Count <= 0)
             {
                 for (int i = 0; i <= dgv.Rows.Count - 1; i++)
@@ -496,7 +503,7 @@ namespace SocialMediaPhoneExtractor
             // appended, and the timestamp carries only the time of day.
             using (StreamWriter w = File.AppendText("log.txt"))
             {
-                w.Write("\\r\\nLog Entry : ");
+                w.Write("\r\nLog Entry : ");
                 w.WriteLine($"{DateTime.Now.ToLongTimeString()}");
                 w.WriteLine("  :");
                 w.WriteLine(logMessage);

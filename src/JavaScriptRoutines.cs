@@ -18,9 +18,8 @@ namespace SocialMediaPhoneExtractor
             HtmlDocument doc = WB.Document;
             if (doc != null)
             {
-                // The new script goes under the element whose id is "dot", not under the page
-                // head.
-                HtmlElement head = doc.GetElementById("dot");
+                // The new script goes under the page head.
+                HtmlElement head = doc.GetElementsByTagName("head")[0];
                 HtmlElement script = doc.CreateElement("script");
                 if (script != null)
                 {

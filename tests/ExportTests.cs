@@ -37,12 +37,14 @@ namespace Tests
         [Fact]
         public void CsvExportWritesTheHeaderAndEveryRow()
         {
+            Form.dgvResults.Rows[0].Cells["title"].Value = "Joe \"the\" Plumber, Boston";
+
             ExportManager.SaveToCSV(Program.AppSettings, "out.csv", Form.dgvResults);
 
             Assert.Equal(new[]
             {
                 Header,
-                "+16175550001,Joe Plumber,Call +1 617 555 0001,https://www.facebook.com/joe,www.facebook.com,",
+                "+16175550001,\"Joe \"\"the\"\" Plumber, Boston\",Call +1 617 555 0001,https://www.facebook.com/joe,www.facebook.com,",
                 "+493012345678,Müller Klempner,Tel +49 30 12345678,https://www.facebook.com/mueller,www.facebook.com,",
                 "+33123456789,Plombier,Appel +33 1 23 45 67 89,https://www.facebook.com/plombier,www.facebook.com,"
             }, File.ReadAllLines("out.csv", Encoding.UTF8));
@@ -133,6 +135,13 @@ namespace Tests
             grid.Columns.Add("Image2", "Image2");
             grid.Rows.Add("Joe's Shop", new Uri(image).AbsoluteUri, "");
             grid.Rows.Add("Other Shop", new Uri(image).AbsoluteUri, "");
+            Program.AppSettings.ColumnsToExport[1] = false;
+            ExportManager.SaveToXLS_GMAP(Program.AppSettings, "all.xls", grid, false, "xls");
+            using (FileStream stream = File.OpenRead("all.xls"))
+            {
+                ISheet sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+                Assert.Equal(new[] { new[] { "Business Name", "Image2" }, new[] { "Other Shop", "" } }, new[] { Row(sheet, 0), Row(sheet, 2) });
+            }
             grid.Rows[0].Selected = true;
 
             ExportManager.SaveToCSV_GMAP(Program.AppSettings, "out.csv", grid, true, "csv");

@@ -12,7 +12,8 @@ namespace Tests
 {
     /// <summary>
     /// The search-engine stand-in on a free port, serving 13 numbered pages of facebook.com/ and, among
-    /// them, a page without a number and a page repeating a number; also a page of another site and a video.
+    /// them, a page without a title, a page without a number and a page repeating a number; also a page of
+    /// another site and a video.
     /// </summary>
     public sealed class SearchEngineFixture : IDisposable
     {
@@ -24,6 +25,7 @@ namespace Tests
         {
             var pages = Enumerable.Range(1, 13).Select(i =>
                 $"https://www.facebook.com/plumber{i}\tPlumber {i} Boston\tCall us, +1 617 555 {i:0000}, any plumber job").ToList();
+            pages.Insert(1, "https://www.facebook.com/untitled\t\tplumber call +1 617 555 8888");
             pages.Insert(3, "https://www.facebook.com/nonumber\tPlumber without phone\tplumber rated +1 by clients");
             pages.Insert(5, "https://www.facebook.com/repeat\tPlumber repeat\tplumber +1 617 555 0002 again");
             pages.Add("https://twitter.com/plumber\tPlumber on another site\tplumber +1 617 555 9999");
@@ -66,9 +68,9 @@ namespace Tests
             Find<ComboBox>(Form, "cmbEngine").SelectedItem = engine;
         }
 
-        string[][] Search(string engine, string social = "facebook.com/")
+        string[][] Search(string engine, string social = "facebook.com/", string keyword = "plumber")
         {
-            Fill("plumber", social, "United States (+1)", engine);
+            Fill(keyword, social, "United States (+1)", engine);
             using (Closer closer = new Closer())
             {
                 Click(Form, "btnStart");
@@ -115,10 +117,21 @@ namespace Tests
             AssertPlumbers(Search("Yahoo"), i => $"Call us- +1 617 555 {i:0000}- any plumber job");
         }
 
-        [Fact]
-        public void StopEndsARunningSearch()
+        [Theory]
+        [InlineData("Google")]
+        [InlineData("Bing")]
+        [InlineData("Yahoo")]
+        public void SearchWithoutResultsEndsWithTheDoneMessage(string engine)
         {
-            Fill("plumber", "facebook.com/", "United States (+1)", "Bing");
+            Assert.Empty(Search(engine, keyword: "carpenter"));
+        }
+
+        [Theory]
+        [InlineData("Google")]
+        [InlineData("Bing")]
+        public void StopEndsARunningSearch(string engine)
+        {
+            Fill("plumber", "facebook.com/", "United States (+1)", engine);
             using (Closer closer = new Closer())
             {
                 Click(Form, "btnStart");

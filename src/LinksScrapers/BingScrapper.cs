@@ -57,14 +57,15 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                     if (hLinkE.Count > 0)
                     {
+                        // The address ends at the first space, before any breadcrumb after the host.
                         if (hLinkE[0].InnerText.IndexOf("http") > -1)
                         {
                             // Replaces every "https" in the text, not just the scheme.
-                            DataItem.DetailsLink = hLinkE[0].InnerText.Replace("https","http");
+                            DataItem.DetailsLink = hLinkE[0].InnerText.Split(' ')[0].Replace("https","http");
                         }
                         else
                         {
-                            DataItem.DetailsLink = "http://" + hLinkE[0].InnerText;
+                            DataItem.DetailsLink = "http://" + hLinkE[0].InnerText.Split(' ')[0];
                         }
 
                     }
@@ -191,7 +192,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             for (var I = 0; I < mainForm.dgvResults.Rows.Count; I++)
             {
-                if (mainForm.dgvResults.Rows[I].Cells[4].Value.ToString() == Item.DetailsLink)
+                if (mainForm.dgvResults.Rows[I].Cells[3].Value.ToString() == Item.DetailsLink)
                 {
                     if (ProgressValue < 100)
                     {
@@ -227,16 +228,17 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             try
             {
 
-                // If driver creation fails, the error is logged and ChromeDrv stays null, so the
-                // next block's first call throws into its own catch.
+                // If driver creation fails, the error is logged and shown, and the search ends.
                 ChromeDriverService _ChromeService = ChromeDriverService.CreateDefaultService();
                 _ChromeService.HideCommandPromptWindow = true;
                 ChromeDrv = new ChromeDriver(_ChromeService, new ChromeOptions(), TimeSpan.FromMinutes(3));
-                ChromeDrv.Manage().Timeouts().PageLoad.Add(TimeSpan.FromSeconds(30));
+                ChromeDrv.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(30);
             }
             catch (Exception e)
             {
                 Log(e.Message);
+                MessageBox.Show(e.Message);
+                return;
             }
 
             try
@@ -245,9 +247,10 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                 while (true)
                 {
-                    // Polls every 3 seconds with no upper bound until at least one result is
-                    // present.
-                    while (ChromeDrv.FindElements(By.XPath("//li[contains(@class, 'b_algo')]")).Count <= 0)
+                    // Polls every 3 seconds, up to about 21 seconds, until at least one result is
+                    // present. A page without any then ends paging below.
+                    int waits = 0;
+                    while (ChromeDrv.FindElements(By.XPath("//li[contains(@class, 'b_algo')]")).Count <= 0 && waits++ < 7)
                     {
 
                         Thread.Sleep(3000);
@@ -267,14 +270,14 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                             string lasturl = ChromeDrv.Url;
                             var DataItem = new DataItem();
 
-                            IWebElement hBnameE = hE[i].FindElement(By.TagName("h2"));
+                            IWebElement hBnameE = hE[i].FindElements(By.TagName("h2")).FirstOrDefault();
                             if(hBnameE != null)
                             {
                                 DataItem.BusinessName= hBnameE.Text;
                                // Takes the href of the first descendant element of the heading.
                                DataItem.DetailsLink = hBnameE.FindElement(By.XPath(".//*")).GetAttribute("href");
                             }
-                            if(DataItem.DetailsLink != "")
+                            if(!string.IsNullOrEmpty(DataItem.DetailsLink))
                             {
                                 DataItem.Category = new Uri(DataItem.DetailsLink).Host;
                             }
@@ -347,8 +350,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         }
                         else
                         {
-                            mainForm.tsProgress.Value = 0;
-                            ChromeDrv.Close();
+                            _dgvResults.Invoke(new MethodInvoker(() => mainForm.tsProgress.Value = 0));
+                            ChromeDrv.Quit();
                             MessageBox.Show(Program.LanguagesManager.WorkIsDone);
                             return;
                         }
@@ -362,8 +365,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                 }
 
-                mainForm.tsProgress.Value = 0;
-                ChromeDrv.Close();
+                _dgvResults.Invoke(new MethodInvoker(() => mainForm.tsProgress.Value = 0));
+                ChromeDrv.Quit();
                 MessageBox.Show(Program.LanguagesManager.WorkIsDone);
             }
             catch (Exception ex)
@@ -408,7 +411,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         }
 
         /// <summary>
-        /// Any exception here is ignored, so calling this before StartFetching shows nothing.
+        /// Any exception here is logged, so calling this before StartFetching shows nothing.
         /// </summary>
         public void StopFetching()
         {
@@ -416,13 +419,13 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             {
                 VerificationThread.Abort();
                 VerificationThread.Join();
-                ChromeDrv.Quit();
+                ChromeDrv?.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
 
             }
             catch (Exception e)
             {
-
+                Log(e.Message);
             }
         }
     }

@@ -68,9 +68,10 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
             while (true)
             {
-                // Waits in 10-second steps until result blocks exist. The await lets other work on
-                // the calling thread run meanwhile.
-                while (WebScraper.GetHTMLElementsCollectionByClassExactly(WB, "div", "tF2Cxc").Count <= 0)
+                // Waits in 10-second steps, up to three, until result blocks exist. The await lets
+                // other work on the calling thread run meanwhile.
+                int waits = 0;
+                while (WebScraper.GetHTMLElementsCollectionByClassExactly(WB, "div", "tF2Cxc").Count <= 0 && waits++ < 3)
                 {
                     await Task.Delay(10000);
                 }
@@ -225,7 +226,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                 gotonext = null; mainForm.tsProgress.Value = 0;
                                
                     MessageBox.Show(Program.LanguagesManager.WorkIsDone);
-                                break;
+                                return;
                             }
                             // DoEvents between sleeps lets queued window messages, including the
                             // WebBrowser's, run while waiting.
@@ -239,7 +240,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                 gotonext = null; mainForm.tsProgress.Value = 0;
                                
                     MessageBox.Show(Program.LanguagesManager.WorkIsDone);
-                                break;
+                                return;
                             }
                             Thread.Sleep(3000); Application.DoEvents(); tryingcount++;
 
@@ -248,7 +249,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                 }
 
-                // A null gotonext, set when no next link exists or a wait ran out, ends paging.
+                // A null gotonext, set when no next link exists, ends paging.
                 if (gotonext == null)
                 {
                     break;
@@ -269,7 +270,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             for (int i = 0; i < mainForm.dgvResults.Rows.Count; ++i)
             {
-                if (mainForm.dgvResults.Rows[i].Cells[4].Value.ToString() == Item.DetailsLink)
+                if (mainForm.dgvResults.Rows[i].Cells[3].Value.ToString() == Item.DetailsLink)
                 {
                     if (ProgressValue < 100)
                     {
@@ -315,17 +316,17 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                     defaultService.HideCommandPromptWindow = true;
                     // The 3-minute value is the command timeout for each driver call.
                     ChromeDrv = new OpenQA.Selenium.Chrome.ChromeDriver(defaultService, new OpenQA.Selenium.Chrome.ChromeOptions(), TimeSpan.FromMinutes(3));
-                    ChromeDrv.Manage().Timeouts().PageLoad.Add(TimeSpan.FromSeconds(30));
+                    ChromeDrv.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(30);
 
                 }
                 catch (Exception ex)
                 {
 
 
-                    // If driver creation fails, ChromeDrv stays null and the first navigation
-                    // throws into the outer catch, which logs it. This is why Quit there is
-                    // null-conditional.
+                    // If driver creation fails, the error is logged and shown, and the search ends.
                     Log(ex.Message);
+                    MessageBox.Show(ex.Message);
+                    return;
                 }
 
                 try
@@ -356,7 +357,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                             }
 
 
-                        while (ChromeDrv.FindElements(By.CssSelector("div.MjjYud")).Count <= 0)
+                        int waits = 0;
+                        while (ChromeDrv.FindElements(By.CssSelector("div.MjjYud")).Count <= 0 && waits++ < 7)
                             {
                                 
                                 Thread.Sleep(3000);
@@ -375,8 +377,10 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                             }
                           
 
-                            // Blocks until at least one result container exists, with no limit.
-                            while (ChromeDrv.FindElements(By.CssSelector("div.tF2Cxc")).Count <= 0)
+                            // Waits up to about 21 seconds for a result container. A page without
+                            // any then ends paging below.
+                            int waits = 0;
+                            while (ChromeDrv.FindElements(By.CssSelector("div.tF2Cxc")).Count <= 0 && waits++ < 7)
                             {
                                 
                                 Thread.Sleep(3000);
@@ -412,12 +416,14 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                 // Selenium's FindElement throws when nothing matches, so a result
                                 // with neither a title heading nor the fallback div is dropped by
                                 // the empty catch below.
+                                // The heading is looked up with FindElements, so that a result
+                                // without it reaches the fallback.
                                 try
                                 {
                                     string url = ChromeDrv.Url;
                                     DataItem data = new DataItem();
 
-                                    var h3 = results[i].FindElement(By.CssSelector("h3.LC20lb"));
+                                    var h3 = results[i].FindElements(By.CssSelector("h3.LC20lb")).FirstOrDefault();
                                     if (h3 != null)
                                     {
                                         data.BusinessName = h3.Text;
@@ -509,7 +515,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                     {
                                         ChromeDrv.Quit();
                                         MessageBox.Show(Program.LanguagesManager.WorkIsDone);
-                                        break;
+                                        return;
                                     }
                                 }
                             }
@@ -562,7 +568,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                     {
                                         ChromeDrv.Quit();
                                         MessageBox.Show(Program.LanguagesManager.WorkIsDone);
-                                        break;
+                                        return;
                                     }
 
                                     countresultsnew = ChromeDrv.FindElements(By.CssSelector("div.tF2Cxc")).Count;
@@ -591,8 +597,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
 
 
-                    mainForm.tsProgress.Value = 0;
-                    ChromeDrv.Close();
+                    _dgvResults.Invoke(new MethodInvoker(() => mainForm.tsProgress.Value = 0));
+                    ChromeDrv.Quit();
 
                     MessageBox.Show(Program.LanguagesManager.WorkIsDone);
                 }
@@ -633,14 +639,13 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
 
                 }
-                // If no driver was created, Quit throws here and the stop message is not shown,
-                // since the catch is empty.
-                ChromeDrv.Quit();
+                // If no driver was created, there is nothing to quit.
+                ChromeDrv?.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
             }
             catch (Exception ex)
             {
-
+                Log(ex.Message);
 
             }
         }

@@ -152,7 +152,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             for (int rowNum = 0; rowNum < mainForm.dgvResults.Rows.Count; rowNum++)
             {
-                if (mainForm.dgvResults.Rows[rowNum].Cells[4].Value.ToString() == Item.DetailsLink)
+                if (mainForm.dgvResults.Rows[rowNum].Cells[3].Value.ToString() == Item.DetailsLink)
                 {
                     if (ProgressValue < 100)
                     { mainForm.tsProgress.Value = (int)ProgressValue; }
@@ -200,12 +200,14 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                 defaultService.HideCommandPromptWindow = true; // Hide command prompt window
                 // Allows the driver up to three minutes per command.
                 ChromeDrv = new ChromeDriver(defaultService, new ChromeOptions(), TimeSpan.FromMinutes(3));
-                this.ChromeDrv.Manage().Timeouts().PageLoad.Add(TimeSpan.FromSeconds(30));
+                this.ChromeDrv.Manage().Timeouts().PageLoad = TimeSpan.FromSeconds(30);
             }
             catch (Exception e)
             {
+                // The error is shown and the search ends, since there is no browser to drive.
                 Log(e.Message);
-            
+                MessageBox.Show(e.Message);
+                return;
             }
 
             try
@@ -214,9 +216,10 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                 while (true)
              {
                     #region Wait
-                    // Polls every 3 seconds until result blocks exist. The first page and each
-                    // page after Next both pass through this wait.
-                    while ((ChromeDrv.FindElements(By.XPath("//div[contains(@class, 'dd algo algo-sr')]")).Count <= 0))//web body for search results
+                    // Polls every 3 seconds, up to about 21 seconds, until result blocks exist. The
+                    // first page and each page after Next both pass through this wait.
+                    int waits = 0;
+                    while ((ChromeDrv.FindElements(By.XPath("//div[contains(@class, 'dd algo algo-sr')]")).Count <= 0) && waits++ < 7)//web body for search results
                     {
                         System.Threading.Thread.Sleep(3000);
                     }
@@ -233,13 +236,13 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         {
                         string url1 = ChromeDrv.Url;
                         DataItem dataItem = new DataItem();
-                        IWebElement TITLE = ResultElements[i].FindElement(By.XPath(".//h3[contains(@class, 'title')]"));
+                        IWebElement TITLE = ResultElements[i].FindElements(By.XPath(".//h3[contains(@class, 'title')]")).FirstOrDefault();
                         if (TITLE != null)
                         {
                             dataItem.BusinessName = TITLE.Text;
                             dataItem.DetailsLink = TITLE.FindElement(By.XPath(".//*")).GetAttribute("href");
                         }
-                        if(dataItem.DetailsLink != "")
+                        if(!string.IsNullOrEmpty(dataItem.DetailsLink))
                         {
                             dataItem.Category=new Uri( dataItem.DetailsLink).Host;
                         }
@@ -299,8 +302,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         }
                     else
                         {
-                            mainForm.tsProgress.Value = 0;
-                            ChromeDrv.Close();
+                            _dgvResults.Invoke((MethodInvoker)delegate { mainForm.tsProgress.Value = 0; });
+                            ChromeDrv.Quit();
                             MessageBox.Show(Program.LanguagesManager.WorkIsDone);
                             return;
                         }
@@ -310,8 +313,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                    
                     
             
-                mainForm.tsProgress.Value = 0;
-                ChromeDrv.Close();
+                _dgvResults.Invoke((MethodInvoker)delegate { mainForm.tsProgress.Value = 0; });
+                ChromeDrv.Quit();
                 MessageBox.Show(Program.LanguagesManager.WorkIsDone);
 
             }
@@ -352,7 +355,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             }
         }
         /// <summary>
-        /// Any exception raised while stopping is swallowed, so the message box appears only if
+        /// Any exception raised while stopping is logged, so the message box appears only if
         /// every earlier step succeeds.
         /// </summary>
         public void StopFetching()
@@ -361,12 +364,12 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
             {
                 VerificationThread.Abort();
                 VerificationThread.Join();
-                this.ChromeDrv.Quit();
+                this.ChromeDrv?.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
             }
             catch (Exception e)
             {
-              
+                Log(e.Message);
             }
         }
 

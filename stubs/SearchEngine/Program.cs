@@ -1,7 +1,7 @@
 // Stand-in for the Google, Bing and Yahoo result pages, which cannot be reached from here.
 // Usage: SearchEngine.exe PORT PAGES_FILE, where PAGES_FILE has one page a line: url<TAB>title<TAB>snippet.
 // Serves /google/search?q=..&start=N, /bing/search?q=..&first=N and /yahoo/search?p=..&b=N on 127.0.0.1,
-// ten results a page, in the markup each scrapper reads.
+// ten results a page, in the markup each scrapper reads; a page with an empty title has no title heading.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,21 +97,21 @@ namespace SearchEngine
         static string Google(string Query, int Start)
         {
             return Page(Query, Start,
-                (Url, Title, Snippet) => $"<div class=\"MjjYud\"><div class=\"tF2Cxc\"><a href=\"{Url}\"><h3 class=\"LC20lb\">{Title}</h3></a><div class=\"IsZvec\">{Snippet}</div></div></div>",
+                (Url, Title, Snippet) => $"<div class=\"MjjYud\"><div class=\"tF2Cxc\">{(Title == "" ? "" : $"<a href=\"{Url}\"><h3 class=\"LC20lb\">{Title}</h3></a>")}<div class=\"IsZvec\">{Snippet}</div></div></div>",
                 "<a id=\"pnnext\" href=\"/google/search?q={0}&amp;start=" + (Start + PageSize) + "\">Next</a>");
         }
 
         static string Bing(string Query, int Start)
         {
             return Page(Query, Start,
-                (Url, Title, Snippet) => $"<li class=\"b_algo\"><h2><a href=\"{Url}\">{Title}</a></h2><div class=\"b_attribution\">{Url}</div><p>{Snippet}</p></li>",
+                (Url, Title, Snippet) => $"<li class=\"b_algo\">{(Title == "" ? "" : $"<h2><a href=\"{Url}\">{Title}</a></h2>")}<div class=\"b_attribution\">{Url}</div><p>{Snippet}</p></li>",
                 "<a class=\"sb_pagN sb_pagN_bp b_widePag sb_bp \" href=\"/bing/search?q={0}&amp;first=" + (Start + PageSize + 1) + "\">Next</a>");
         }
 
         static string Yahoo(string Query, int Start)
         {
             return Page(Query, Start,
-                (Url, Title, Snippet) => $"<div class=\"dd algo algo-sr\"><h3 class=\"title ov-h w-100p\"><a href=\"{Url}\">{Title}</a></h3><div class=\"compText aAbs\">{Snippet}</div></div>",
+                (Url, Title, Snippet) => $"<div class=\"dd algo algo-sr\">{(Title == "" ? "" : $"<h3 class=\"title ov-h w-100p\"><a href=\"{Url}\">{Title}</a></h3>")}<div class=\"compText aAbs\">{Snippet}</div></div>",
                 "<a class=\"next\" href=\"/yahoo/search?p={0}&amp;b=" + (Start + PageSize + 1) + "\">Next</a>");
         }
     }
