@@ -15,7 +15,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
     {
         MainForm mainForm;
         private DataGridView _dgvResults;
-        private Thread VerificationThread;
+        private Thread FetchingThread;
         ChromeDriver ChromeDrv;
         string qry = "";
         bool Emailfetch = false;
@@ -210,15 +210,15 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         /// Stores the query and targets, then runs DoPosting on a new thread. Grid updates from
         /// that thread must go through Invoke.
         /// </summary>
-        public void StartFetching(string qry, MainForm _GmapForm, DataGridView dgvResults, bool chkEmail)
+        public void StartFetching(string qry, MainForm mainForm, DataGridView dgvResults, bool chkEmail)
         {
 
             this.qry = qry;
-            mainForm = _GmapForm;
+            this.mainForm = mainForm;
             _dgvResults = dgvResults;
             this.Emailfetch = chkEmail;
-            VerificationThread = new Thread(new ThreadStart(DoPosting));
-            VerificationThread.Start();
+            FetchingThread = new Thread(new ThreadStart(DoPosting));
+            FetchingThread.Start();
 
 
         }
@@ -417,8 +417,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             try
             {
-                VerificationThread.Abort();
-                VerificationThread.Join();
+                FetchingThread.Abort();
+                FetchingThread.Join();
                 ChromeDrv?.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
 

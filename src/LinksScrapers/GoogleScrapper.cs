@@ -20,7 +20,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
         MainForm mainForm;
         DataGridView _dgvResults;
-        Thread VerificationThread;
+        Thread FetchingThread;
 
         string qry = "";
 
@@ -290,15 +290,15 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         /// Keeps the query, grid and search type for DoPosting and runs it on a new thread, so this
         /// returns at once.
         /// </summary>
-        public void StartFetching(string qry, MainForm _GmapForm, DataGridView dgvResults, bool chkEmail, string type)
+        public void StartFetching(string qry, MainForm mainForm, DataGridView dgvResults, bool chkEmail, string type)
         {
             this.qry = qry;
-            mainForm = _GmapForm;
+            this.mainForm = mainForm;
             _dgvResults = dgvResults;
             Emailfetch = chkEmail;
             this.type = type;
-            VerificationThread = new Thread(DoPosting);
-            VerificationThread.Start();
+            FetchingThread = new Thread(DoPosting);
+            FetchingThread.Start();
 
         }
 
@@ -631,11 +631,11 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             try
             {
-                if (VerificationThread != null)
+                if (FetchingThread != null)
                 {
-                    VerificationThread.Abort();
+                    FetchingThread.Abort();
 
-                    VerificationThread.Join();
+                    FetchingThread.Join();
 
 
                 }

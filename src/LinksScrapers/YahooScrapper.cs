@@ -23,7 +23,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         private string qry = "";
         private MainForm mainForm;
         private DataGridView _dgvResults;
-        Thread VerificationThread;
+        Thread FetchingThread;
         bool Emailfetch = false;
         private ChromeDriver ChromeDrv;
 
@@ -178,14 +178,14 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         /// <summary>
         /// qry is used directly as the first URL to open. The scrape runs on its own thread.
         /// </summary>
-        public void StartFetching(string qry,MainForm _GmapForm, DataGridView dgvResults, bool chkEmail)
+        public void StartFetching(string qry,MainForm mainForm, DataGridView dgvResults, bool chkEmail)
         {
             this.qry = qry;
-            mainForm = _GmapForm;
+            this.mainForm = mainForm;
             _dgvResults = dgvResults;
             Emailfetch = chkEmail;
-            this.VerificationThread = new Thread(new ThreadStart(this.DoPosting));
-            this.VerificationThread.Start();
+            this.FetchingThread = new Thread(new ThreadStart(this.DoPosting));
+            this.FetchingThread.Start();
         }
        
         /// <summary>
@@ -362,8 +362,8 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
         {
             try
             {
-                VerificationThread.Abort();
-                VerificationThread.Join();
+                FetchingThread.Abort();
+                FetchingThread.Join();
                 this.ChromeDrv?.Quit();
                 MessageBox.Show(Program.LanguagesManager.StoppedByUser);
             }
