@@ -102,7 +102,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                     // or dashes. For example, "+12 345 678 901" matches: 14 characters after the
                     // "+", 11 of them digits.
                     Regex regex = new Regex(@"(?:\+)[0-9\s.\/-]{10,17}");
-                    Match match = regex.Match(DataItem.BusinessName + DataItem.Address); //pass in input string text
+                    Match match = regex.Match(DataItem.BusinessName + DataItem.Address);
                     // More than 7 digits are required, so short "+" runs with few digits are
                     // dropped.
                     if (match.Success && match.Value.Count(char.IsDigit) > 7)
@@ -257,17 +257,15 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                     }
                     // DataItems is recreated for each page.
                     var DataItems = new List<DataItem>();
-                    string backuqurl =  ChromeDrv.Url;
 
                     ReadOnlyCollection<IWebElement> hE = ChromeDrv.FindElements(By.XPath("//li[contains(@class, 'b_algo')]"));
 
 
                     if (hE.Count > 0)
                     {
-                        Log("Result" + hE.Count.ToString());
+                        Log("Result" + hE.Count);
                         for (int i = 0; i < hE.Count; i++)
                         {
-                            string lasturl = ChromeDrv.Url;
                             var DataItem = new DataItem();
 
                             IWebElement hBnameE = hE[i].FindElements(By.TagName("h2")).FirstOrDefault();
@@ -292,7 +290,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                          
                             
                             Regex regex = new Regex(@"(?:\+)[0-9\s.\/-]{10,17}");
-                            Match match = regex.Match(DataItem.BusinessName + DataItem.Address); //pass in input string text
+                            Match match = regex.Match(DataItem.BusinessName + DataItem.Address);
                             if (match.Success && match.Value.Count(char.IsDigit) > 7)
                             {
                                 DataItem.Email = match.Value.Replace("/", "").Replace(" ", "").Replace(".", "").Replace("-", "");
@@ -329,17 +327,17 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         if (ChromeDrv.FindElements(By.CssSelector("a[class = 'sb_pagN sb_pagN_bp b_widePag sb_bp ']")).Count > 0)
                         {
                             System.Threading.Thread.Sleep(1000);
-                            string PageURL = ChromeDrv.Url.ToString();
+                            string PageURL = ChromeDrv.Url;
                             // Reads the next-page href and navigates to it directly instead of
                             // clicking.
-                            string backurl = ChromeDrv.FindElements(By.CssSelector("a[class = 'sb_pagN sb_pagN_bp b_widePag sb_bp ']"))[0].GetAttribute("href");
-                            ChromeDrv.Navigate().GoToUrl(backurl);
+                            string nextPageUrl = ChromeDrv.FindElements(By.CssSelector("a[class = 'sb_pagN sb_pagN_bp b_widePag sb_bp ']"))[0].GetAttribute("href");
+                            ChromeDrv.Navigate().GoToUrl(nextPageUrl);
 
                             System.Threading.Thread.Sleep(3000);
 
                             // Waits until the URL differs from the previous page, with no upper
                             // bound.
-                            while (ChromeDrv.Url.ToString() == PageURL)
+                            while (ChromeDrv.Url == PageURL)
                             {
 
                                     System.Threading.Thread.Sleep(3000);

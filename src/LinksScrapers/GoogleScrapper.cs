@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -187,17 +186,17 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                 string[] siguiente = new string[] { "Weiter", "Next", "Siguiente", "Avanti", "Suivant", "Sljedeća", "Volgende", "Następna", "Mais", "Próximo", "Следующая", "Επόμενη", "अगला", "التالية", "Sonraki", "Następna", "下一页" };
 
-                var gotonextCollectionById = WebScraper.GetHTMLElementById(WB, "a", "pnnext");
-                if (gotonextCollectionById == null)
+                var nextLinkById = WebScraper.GetHTMLElementById(WB, "a", "pnnext");
+                if (nextLinkById == null)
                 {
                     gotonext = null;
                 }
                 else
                 {
                     bool changed = false;
-                    if (gotonextCollectionById != null)
+                    if (nextLinkById != null)
                     {
-                        gotonext = gotonextCollectionById;
+                        gotonext = nextLinkById;
                         WB.Navigate(gotonext.GetAttribute("href"));
                         changed = true;
 
@@ -392,12 +391,6 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
 
                         List<DataItem> ListDataItemsResults = new List<DataItem>();
 
-                        ArrayList arrayEmails = new ArrayList();
-                        ArrayList wordsinResults = new ArrayList();
-
-
-                        string Currenturl = ChromeDrv.Url;
-
                         ReadOnlyCollection<IWebElement> results = ChromeDrv.FindElements(By.CssSelector("div.tF2Cxc"));
 
                         if (type.Equals("youtube.com/"))
@@ -420,7 +413,6 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                 // without it reaches the fallback.
                                 try
                                 {
-                                    string url = ChromeDrv.Url;
                                     DataItem data = new DataItem();
 
                                     var h3 = results[i].FindElements(By.CssSelector("h3.LC20lb")).FirstOrDefault();
@@ -442,8 +434,7 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                         data.Category = new Uri(data.DetailsLink).Host;
                                     }
 
-                                    string resu = results[i].Text;
-                                    data.Address = resu.Replace(";", "-").Replace(",", "-");
+                                    data.Address = results[i].Text.Replace(";", "-").Replace(",", "-");
 
 
                                     // Same pattern as the WebBrowser path, but here hyphens
@@ -500,13 +491,13 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                             if (ChromeDrv.FindElements(By.CssSelector("a#pnnext")).Count > 0)
                             {
                                 int ct = 0;
-                                string Olddta = ChromeDrv.Url.ToString();
+                                string OldUrl = ChromeDrv.Url;
 
 
                                 ChromeDrv.FindElement(By.CssSelector("a#pnnext")).Click();
 
                                 Thread.Sleep(3000);
-                                while (ChromeDrv.Url.ToString() == Olddta)
+                                while (ChromeDrv.Url == OldUrl)
                                 {
                                     Thread.Sleep(1000);
                                     Application.DoEvents();
@@ -530,7 +521,6 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                                 {
                                     countresults = ChromeDrv.FindElements(By.CssSelector("div.MjjYud")).Count;
                                 }
-                                string Olddta = ChromeDrv.Url.ToString();
 
 
 

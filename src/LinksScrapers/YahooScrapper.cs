@@ -225,7 +225,6 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                     }
                     #endregion
                     List<DataItem> Items = new List<DataItem>();
-                    string url = ChromeDrv.Url;
                     
                     ReadOnlyCollection<IWebElement> ResultElements = ChromeDrv.FindElements(By.XPath("//div[contains(@class, 'dd algo algo-sr')]")); // main body of web resuts of rows
                     if (ResultElements.Count <= 0)
@@ -234,13 +233,12 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         Log("Result" + ResultElements.Count);
                         for (int i = 0; i < ResultElements.Count; i++)
                         {
-                        string url1 = ChromeDrv.Url;
                         DataItem dataItem = new DataItem();
-                        IWebElement TITLE = ResultElements[i].FindElements(By.XPath(".//h3[contains(@class, 'title')]")).FirstOrDefault();
-                        if (TITLE != null)
+                        IWebElement title = ResultElements[i].FindElements(By.XPath(".//h3[contains(@class, 'title')]")).FirstOrDefault();
+                        if (title != null)
                         {
-                            dataItem.BusinessName = TITLE.Text;
-                            dataItem.DetailsLink = TITLE.FindElement(By.XPath(".//*")).GetAttribute("href");
+                            dataItem.BusinessName = title.Text;
+                            dataItem.DetailsLink = title.FindElement(By.XPath(".//*")).GetAttribute("href");
                         }
                         if(!string.IsNullOrEmpty(dataItem.DetailsLink))
                         {
@@ -248,12 +246,12 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         }
                         // This relative XPath has no ".//", so it matches only direct child divs
                         // of the result block.
-                        ReadOnlyCollection<IWebElement> RESULT = ResultElements[i].FindElements(By.XPath("div[contains(@class, 'compText aAbs')]"));
-                        if (RESULT.Count > 0)
+                        ReadOnlyCollection<IWebElement> snippets = ResultElements[i].FindElements(By.XPath("div[contains(@class, 'compText aAbs')]"));
+                        if (snippets.Count > 0)
                         { 
                             // Only semicolons and commas are replaced here, with no "Tel:"
                             // rewrite, so only numbers already written with a "+" can match below.
-                            dataItem.Address = RESULT[0].Text.Replace(";", "-").Replace(",", "-"); 
+                            dataItem.Address = snippets[0].Text.Replace(";", "-").Replace(",", "-"); 
                        
                         }
 
@@ -291,10 +289,10 @@ namespace SocialMediaPhoneExtractor.LinksScrapers
                         // differs from the page just scraped.
                         if (ChromeDrv.FindElements(By.CssSelector("a.next")).Count > 0) //if active NEXT button for pagination of yahoo
                         {
-                            string URL = ChromeDrv.Url.ToString() ;                           
+                            string URL = ChromeDrv.Url;                           
                             ChromeDrv.FindElement(By.CssSelector("a.next")).Click();
                             System.Threading.Thread.Sleep(3000);
-                            while (ChromeDrv.Url.ToString() == URL)
+                            while (ChromeDrv.Url == URL)
                             {
                                 System.Threading.Thread.Sleep(3000);
                                 Application.DoEvents();
