@@ -158,16 +158,15 @@ namespace SocialMediaPhoneExtractor
         {
             ExcelDocument doc = new ExcelDocument();
             doc.Create();
-            int CurRow = 0;
+            int CurColumn = 0;
 
             for (int i = 0; i <= dgv.Columns.Count - 1; i++)
             {
-                // CurRow counts columns here. Headers skip the columns excluded by
-                // ColumnsToExport, as the data rows below do. ColumnsToExport needs at
-                // least one entry per grid column.
+                // Headers skip the columns excluded by ColumnsToExport, as the data rows
+                // below do. ColumnsToExport needs at least one entry per grid column.
                 if (!AppSettings.ColumnsToExport[i]) continue;
-                doc.SetCellValue(0, CurRow, dgv.Columns[i].HeaderText);
-                CurRow++;
+                doc.SetCellValue(0, CurColumn, dgv.Columns[i].HeaderText);
+                CurColumn++;
             }
             if (dgv.SelectedRows.Count <= 0)
             {
@@ -221,14 +220,14 @@ namespace SocialMediaPhoneExtractor
         {
             ExcelDocument doc = new ExcelDocument();
             doc.Create();
-            int CurRow = 0;
+            int CurColumn = 0;
 
             for (int i = 0; i <= dgv.Columns.Count - 1; i++)
             {
                 // Headers skip the columns excluded by ColumnsToExport, as the cells below do.
                 if (!AppSettings.ColumnsToExport[i]) continue;
-                doc.SetCellValue(0, CurRow, dgv.Columns[i].HeaderText);
-                CurRow++;
+                doc.SetCellValue(0, CurColumn, dgv.Columns[i].HeaderText);
+                CurColumn++;
             }
             if (dgv.SelectedRows.Count <= 0)
             {
@@ -291,7 +290,7 @@ namespace SocialMediaPhoneExtractor
                         {
                             // A failed download or folder creation is only logged. The cell value
                             // below is still written.
-                            Log("SaveToXLS_GMAP" + ex.Message.ToString() + " Business Name "+ businessName);
+                            Log("SaveToXLS_GMAP" + ex.Message + " Business Name "+ businessName);
                         }
                         if (!AppSettings.ColumnsToExport[j]) continue;
                         doc.SetCellValue(i + 1, index, Value);
@@ -321,7 +320,7 @@ namespace SocialMediaPhoneExtractor
             }
             catch (Exception xe)
             {
-                Log("SaveImageInLocalFolder" + xe.Message.ToString());
+                Log("SaveImageInLocalFolder" + xe.Message);
             }
 
         }
@@ -336,7 +335,6 @@ namespace SocialMediaPhoneExtractor
             {
                 using (WebClient client = new WebClient())
                 {
-                    Stream stream;
                     if (Program.AppSettings.ProxyServer != null && Program.AppSettings.ProxyServer != "")
                     {
                         // The proxy address is built as "server:port". The false argument means local
@@ -348,20 +346,16 @@ namespace SocialMediaPhoneExtractor
 
                     }
 
-                    using (stream = client.OpenRead(imageUrl))
+                    using (Stream stream = client.OpenRead(imageUrl))
                     using (Bitmap bitmap = new Bitmap(stream))
                     {
-                        bitmap?.Save(filename, format);
-
-                        stream.Flush();
-                        stream.Close();
-                        client.Dispose();
+                        bitmap.Save(filename, format);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Log("SaveImage"+ex.Message.ToString());
+                Log("SaveImage"+ex.Message);
             }
         }
 
@@ -417,7 +411,7 @@ namespace SocialMediaPhoneExtractor
                         }
                         catch (Exception ex)
                         {
-                            Log(ex.Message.ToString());
+                            Log(ex.Message);
                         }
                     }
 
@@ -474,7 +468,7 @@ namespace SocialMediaPhoneExtractor
                         }
                         catch(Exception ex)
                         {
-                            Log(ex.Message.ToString());
+                            Log(ex.Message);
                         }
                     }
                 }

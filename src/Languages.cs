@@ -134,9 +134,9 @@ namespace SocialMediaPhoneExtractor
             SaveControls(ExportFileName, "RegistrationForm", registration.Controls);
             registration.Dispose();
 
-            SettingsForm protected_form = new SettingsForm();
-            SaveControls(ExportFileName, "SettingsForm", protected_form.Controls);
-            protected_form.Dispose();
+            SettingsForm settingsForm = new SettingsForm();
+            SaveControls(ExportFileName, "SettingsForm", settingsForm.Controls);
+            settingsForm.Dispose();
         }
 
         /// <summary>
@@ -198,14 +198,14 @@ namespace SocialMediaPhoneExtractor
                 }
             }
         }
-        public void InittabControl(TabControl dgv)
+        public void InittabControl(TabControl tabControl)
         {
-            foreach (TabPage col in dgv.TabPages)
+            foreach (TabPage page in tabControl.TabPages)
             {
                 for (int i = 0; i < FieldsData.Count; i++)
                 {
-                    if (FieldsData[i][0] == "TabControl" && col.Name == FieldsData[i][1])
-                        col.Text = FieldsData[i][2];
+                    if (FieldsData[i][0] == "TabControl" && page.Name == FieldsData[i][1])
+                        page.Text = FieldsData[i][2];
                 }
             }
         }
